@@ -7,8 +7,6 @@ using System.Security.AccessControl;
 using System.Xml.Serialization;
 using System.Collections.Generic;
 using Microsoft.Win32;
-using DownLoadConstFv;
-using LoadFromNetFv;
 
 
 
@@ -213,6 +211,7 @@ namespace FundsDetail
             this.tvFavo.AfterSelect += new System.Windows.Forms.TreeViewEventHandler(this.tvFavo_AfterSelect);
             this.tvFavo.ItemDrag += new System.Windows.Forms.ItemDragEventHandler(this.tvFavo_ItemDrag);
             this.tvFavo.DragDrop += new System.Windows.Forms.DragEventHandler(this.tvFavo_DragDrop);
+            this.tvFavo.DragLeave += new System.EventHandler(this.tvFavo_DragLeave);
             // 
             // imageList1
             // 
@@ -308,14 +307,13 @@ namespace FundsDetail
 		#region TreeView选项"
 		private void tvFavo_AfterSelect(object sender, System.Windows.Forms.TreeViewEventArgs e)
 		{
-            // The handlers are detached before the boxes are filled from the new selection, so
-            // that filling them does not enable the update button. They are attached again only
-            // once the boxes hold the node's values.
-            tbxAdd.TextChanged -= new EventHandler(tbxName_TextChanged);
-            tbxName.TextChanged -= new EventHandler(tbxName_TextChanged);
-
 			if(!isAdd)
 			{
+                // The handlers are detached before the boxes are filled from the new selection, so
+                // that filling them does not enable the update button. They are attached again only
+                // once the boxes hold the node's values.
+                tbxAdd.TextChanged -= new EventHandler(tbxName_TextChanged);
+                tbxName.TextChanged -= new EventHandler(tbxName_TextChanged);
 				if(tvFavo.SelectedNode==tvFavo.Nodes[0]){
 					btnDlt.Enabled = false;
 					btnSave.Enabled = false;
