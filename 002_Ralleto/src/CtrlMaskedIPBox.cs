@@ -286,18 +286,16 @@ namespace Ralleto
 					{
 						//回退
                         int n = tb.SelectionStart;
-                        // Out-of-range input is replaced with the last accepted text, and the
-                        // caret moves back one place. Because lastKnownGoodIP is shared by all
-                        // four boxes, the restored value may come from a different box. Example:
-                        // with 1 valid in the first box, typing 9 into the second box to give 300
-                        // restores it to 1.
-                        tb.Text = lastKnownGoodIP;
+                        // Out-of-range input is replaced with this box's last accepted text, or
+                        // emptied when the box has accepted nothing, and the caret moves back one
+                        // place.
+                        tb.Text = (string)lastKnownGoodIP[tb];
                         tb.SelectionStart = n - 1;
 					}
 					//保存上次正确IP
 					else
 					{
-						lastKnownGoodIP = tb.Text;
+						lastKnownGoodIP[tb] = tb.Text;
 					}
 				} 
 
@@ -313,8 +311,8 @@ namespace Ralleto
 			catch(Exception)
 			{
 				// A parse failure, such as a value too large for int, restores the last accepted
-				// text.
-				tb.Text = lastKnownGoodIP;
+				// text of the box.
+				tb.Text = (string)lastKnownGoodIP[tb];
 			}
 		}
 
@@ -361,7 +359,7 @@ namespace Ralleto
 		public System.Windows.Forms.TextBox txtIP1;
 		private System.Windows.Forms.TextBox txtIP4;
 
-		private string lastKnownGoodIP = "0";
+		private System.Collections.Hashtable lastKnownGoodIP = new System.Collections.Hashtable();
 
 		/// <summary>
 		/// 显示触发自定义事件。
