@@ -45,7 +45,7 @@ namespace Tests
         }
 
         T Part<T>(string name) where T : Control { return (T)ctrl.Controls.Find(name, true)[0]; }
-        TextBox Name_ { get { return Part<TextBox>("tbxName"); } }
+        TextBox NameBox { get { return Part<TextBox>("tbxName"); } }
         TextBox Address { get { return Part<TextBox>("tbxAdd"); } }
         TreeView Tree { get { return Part<TreeView>("tvFavo"); } }
         TreeNode Root { get { return Tree.Nodes[0]; } }
@@ -68,7 +68,7 @@ namespace Tests
 
         void Submit(string name, string address)
         {
-            Name_.Text = name;
+            NameBox.Text = name;
             Address.Text = address;
             Click("btnSubmit");
         }
@@ -128,7 +128,7 @@ namespace Tests
             Assert.Equal("新浪", Root.Nodes[0].Text);
             Assert.Equal("http://sina.com.cn", Root.Nodes[0].Tag);
             Assert.Equal("http://sina.com.cn", WebSite.LoadXML(DbPath).ASite[0].siteURL);
-            Assert.Equal("此处输入网站名称", Name_.Text);
+            Assert.Equal("此处输入网站名称", NameBox.Text);
             Assert.Equal("http://", Address.Text);
             Assert.False(Part<Button>("btnSubmit").Enabled);
             Address.Text = "http://www.sina.com.cn";
@@ -178,11 +178,11 @@ namespace Tests
             Host(new CtrlFavorite());
             TreeNode link = Root.Nodes[1];
             Tree.SelectedNode = link;
-            Assert.Equal("百度", Name_.Text);
+            Assert.Equal("百度", NameBox.Text);
             Assert.Equal("http://baidu.com", Address.Text);
             Assert.False(Part<Button>("btnSave").Enabled);
 
-            Name_.Text = "百度一下";
+            NameBox.Text = "百度一下";
             Address.Text = "http://www.baidu.com";
             Click("btnSave");
             Assert.Equal("百度一下", link.Text);
@@ -197,10 +197,10 @@ namespace Tests
             Host(new CtrlFavorite());
             TreeNode folder = Root.Nodes[0];
             Tree.SelectedNode = folder;
-            Assert.Equal("新闻", Name_.Text);
+            Assert.Equal("新闻", NameBox.Text);
             Assert.False(Address.Visible);
             Assert.True(Part<Button>("btnDlt").Enabled);
-            Name_.Text = "要闻";
+            NameBox.Text = "要闻";
             Click("btnSave");
             Assert.Equal("要闻", folder.Text);
             Assert.Null(folder.Tag);
@@ -208,7 +208,7 @@ namespace Tests
             Tree.SelectedNode = Root;
             Assert.False(Part<Button>("btnSave").Enabled);
             Assert.False(Part<Button>("btnDlt").Enabled);
-            Assert.False(Name_.Enabled);
+            Assert.False(NameBox.Enabled);
         }
 
         [Fact]
