@@ -43,7 +43,7 @@ namespace FundsDetail
         private void SignalModified() { isModify = true; }
 
         Label label2;
-        TextBox tbxAdd;
+        TextBox tbxAddress;
         Color treeViewItemBackColor = Color.White;
         #endregion
 
@@ -112,7 +112,7 @@ namespace FundsDetail
             this.imageList1 = new System.Windows.Forms.ImageList(this.components);
             this.panel1 = new System.Windows.Forms.Panel();
             this.label2 = new System.Windows.Forms.Label();
-            this.tbxAdd = new System.Windows.Forms.TextBox();
+            this.tbxAddress = new System.Windows.Forms.TextBox();
             this.groupBox1.SuspendLayout();
             this.panel1.SuspendLayout();
             this.SuspendLayout();
@@ -224,7 +224,7 @@ namespace FundsDetail
             this.panel1.Controls.Add(this.label1);
             this.panel1.Controls.Add(this.tbxName);
             this.panel1.Controls.Add(this.label2);
-            this.panel1.Controls.Add(this.tbxAdd);
+            this.panel1.Controls.Add(this.tbxAddress);
             this.panel1.Dock = System.Windows.Forms.DockStyle.Top;
             this.panel1.Location = new System.Drawing.Point(3, 17);
             this.panel1.Name = "panel1";
@@ -240,13 +240,13 @@ namespace FundsDetail
             this.label2.Text = "地  址";
             this.label2.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
             // 
-            // tbxAdd
+            // tbxAddress
             // 
-            this.tbxAdd.Location = new System.Drawing.Point(56, 40);
-            this.tbxAdd.Name = "tbxAdd";
-            this.tbxAdd.Size = new System.Drawing.Size(200, 21);
-            this.tbxAdd.TabIndex = 1;
-            this.tbxAdd.Text = "http://";
+            this.tbxAddress.Location = new System.Drawing.Point(56, 40);
+            this.tbxAddress.Name = "tbxAddress";
+            this.tbxAddress.Size = new System.Drawing.Size(200, 21);
+            this.tbxAddress.TabIndex = 1;
+            this.tbxAddress.Text = "http://";
             // 
             // CtrlFavorite
             // 
@@ -258,7 +258,7 @@ namespace FundsDetail
             this.Controls.Add(this.btnCancel);
             this.Name = "CtrlFavorite";
             this.Size = new System.Drawing.Size(384, 392);
-            this.Load += new System.EventHandler(this.Form1_Load);
+            this.Load += new System.EventHandler(this.CtrlFavorite_Load);
             this.groupBox1.ResumeLayout(false);
             this.panel1.ResumeLayout(false);
             this.ResumeLayout(false);
@@ -268,7 +268,7 @@ namespace FundsDetail
 #endregion
 
 		#region Load窗体
-		private void Form1_Load(object sender, System.EventArgs e)
+		private void CtrlFavorite_Load(object sender, System.EventArgs e)
 		{
 			if(!DesignMode)
 			{
@@ -277,7 +277,7 @@ namespace FundsDetail
 					// The tree is filled only when the file exists; otherwise cfg starts with an
 					// empty array and the tree shows only the root.
 					cfg = WebSite.LoadXML(XMLFilePath);					
-					FillSlctNodes();
+					FillTreeNodes();
 					rootNode.Expand();
 				}
 				else
@@ -293,14 +293,14 @@ namespace FundsDetail
             if (tvFavo.SelectedNode.Tag != null)
             {
                 tvFavo.SelectedNode.Text = tbxName.Text;
-                tvFavo.SelectedNode.Tag = this.tbxAdd.Text;
+                tvFavo.SelectedNode.Tag = this.tbxAddress.Text;
             }
             else { tvFavo.SelectedNode.Text = tbxName.Text; }
             isModify = true;
             btnSave.Enabled = false;
             // Detaching the handlers here means that further edits leave the update button
             // disabled until another node is selected.
-            this.tbxAdd.TextChanged -= new System.EventHandler(this.tbxName_TextChanged);
+            this.tbxAddress.TextChanged -= new System.EventHandler(this.tbxName_TextChanged);
             this.tbxName.TextChanged -= new System.EventHandler(this.tbxName_TextChanged);
         }
 		#endregion
@@ -312,28 +312,28 @@ namespace FundsDetail
                 // The handlers are detached before the boxes are filled from the new selection, so
                 // that filling them does not enable the update button. They are attached again only
                 // once the boxes hold the node's values.
-                tbxAdd.TextChanged -= new EventHandler(tbxName_TextChanged);
+                tbxAddress.TextChanged -= new EventHandler(tbxName_TextChanged);
                 tbxName.TextChanged -= new EventHandler(tbxName_TextChanged);
 				if(tvFavo.SelectedNode==tvFavo.Nodes[0]){
 					btnDlt.Enabled = false;
 					btnSave.Enabled = false;
                     tbxName.Text = "";
-                    tbxAdd.Visible = false;
+                    tbxAddress.Visible = false;
                     tbxName.Enabled = false;
 				}
 				//非文件夹
 				else if(tvFavo.SelectedNode.Tag != null){
 					btnDlt.Enabled = true;
-                    tbxAdd.Visible = true;
-					tbxAdd.Text = "";
+                    tbxAddress.Visible = true;
+					tbxAddress.Text = "";
                     tbxName.Enabled = true;
 					// The box is cleared before being filled, so TextChanged fires even when two
 					// nodes share a name.
 					tbxName.Text = "";
 					tbxName.Text = tvFavo.SelectedNode.Text;
-                    tbxAdd.Text = (string)tvFavo.SelectedNode.Tag;
+                    tbxAddress.Text = (string)tvFavo.SelectedNode.Tag;
 
-                    this.tbxAdd.TextChanged += new System.EventHandler(this.tbxName_TextChanged);
+                    this.tbxAddress.TextChanged += new System.EventHandler(this.tbxName_TextChanged);
                     this.tbxName.TextChanged += new System.EventHandler(this.tbxName_TextChanged);
 				}
                 //文件夹
@@ -342,8 +342,8 @@ namespace FundsDetail
                     tbxName.Text = "";
 					tbxName.Text = tvFavo.SelectedNode.Text;
 					tbxName.Enabled = true;
-                    tbxAdd.Visible = false;
-                    this.tbxAdd.TextChanged += new System.EventHandler(this.tbxName_TextChanged);
+                    tbxAddress.Visible = false;
+                    this.tbxAddress.TextChanged += new System.EventHandler(this.tbxName_TextChanged);
                     this.tbxName.TextChanged += new System.EventHandler(this.tbxName_TextChanged);
 				}
 			}			
@@ -352,12 +352,12 @@ namespace FundsDetail
 		#region 提交按钮"
 		private void btnSubmit_Click(object sender, System.EventArgs e)
 		{
-            this.tbxAdd.TextChanged -= new System.EventHandler(this.tbxName_TextChanged);
+            this.tbxAddress.TextChanged -= new System.EventHandler(this.tbxName_TextChanged);
             this.tbxName.TextChanged -= new System.EventHandler(this.tbxName_TextChanged);
 
             TreeNode favo = new TreeNode();
 			favo.Text = tbxName.Text;
-			favo.Tag = tbxAdd.Text;
+			favo.Tag = tbxAddress.Text;
 			// A new link goes into the selected folder, or into the root when nothing is selected
 			// or a link is selected. The root's Tag is null, so when the root is selected it is
 			// chosen by the first branch.
@@ -375,10 +375,10 @@ namespace FundsDetail
             tbxName.Text = "此处输入网站名称";
             tbxName.Focus();
             tbxName.SelectAll();
-            tbxAdd.Text = "http://";
+            tbxAddress.Text = "http://";
             // The submit button stays disabled until the user edits one of the boxes again.
             btnSubmit.Enabled = false;
-            this.tbxAdd.TextChanged += new System.EventHandler(this.tbxName_TextChanged);
+            this.tbxAddress.TextChanged += new System.EventHandler(this.tbxName_TextChanged);
             this.tbxName.TextChanged += new System.EventHandler(this.tbxName_TextChanged);
         }
 		#endregion
@@ -425,7 +425,7 @@ namespace FundsDetail
             ((Form)GetTopControl(this)).Close();
 		}
 		#endregion
-		#region tbxTongxin文本改变"
+		#region tbxName文本改变"
 		private void tbxName_TextChanged(object sender, System.EventArgs e)
 		{
 			btnSave.Enabled = true;
@@ -527,7 +527,7 @@ namespace FundsDetail
 		}
 		#endregion
 		#region 填充TreeView"
-		private void FillSlctNodes()
+		private void FillTreeNodes()
 		{
             if (cfg.ASite != null)
             {
@@ -541,10 +541,10 @@ namespace FundsDetail
                         TreeNode node = new TreeNode(asite.siteName, 1, 1);
                         if (asite.SubItems != null)
                         {
-                            foreach (ASite tag in asite.SubItems)
+                            foreach (ASite subSite in asite.SubItems)
                             {
-                                TreeNode subnode = new TreeNode(tag.siteName, 0, 0);
-                                subnode.Tag = tag.siteURL;
+                                TreeNode subnode = new TreeNode(subSite.siteName, 0, 0);
+                                subnode.Tag = subSite.siteURL;
                                 node.Nodes.Add(subnode);
                             }
                         }
@@ -642,35 +642,35 @@ namespace FundsDetail
         }
         private static void StopConIme()
         {
-            RegistryKey key1 = Registry.CurrentUser;
-            RegistryKey key2 = key1.OpenSubKey("Console", true);
+            RegistryKey userKey = Registry.CurrentUser;
+            RegistryKey consoleKey = userKey.OpenSubKey("Console", true);
             try
             {
                 // If the value is missing or holds another type, the catch writes 0.
-                if (key2.GetValue("LoadConIme").Equals(1))
+                if (consoleKey.GetValue("LoadConIme").Equals(1))
                 {
-                    key2.SetValue("LoadConIme", 0);
+                    consoleKey.SetValue("LoadConIme", 0);
                 }
             }
             catch
             {
-                key2.SetValue("LoadConIme", 0);
+                consoleKey.SetValue("LoadConIme", 0);
             }
-            key1.Close();
-            key2.Close();
+            userKey.Close();
+            consoleKey.Close();
         }
         private static void StartConIme()
         {
-            RegistryKey key1 = Registry.CurrentUser;
-            RegistryKey key2 = key1.OpenSubKey("Console", true);
+            RegistryKey userKey = Registry.CurrentUser;
+            RegistryKey consoleKey = userKey.OpenSubKey("Console", true);
             // The value is raised back to 1 only when it reads exactly 0, so any other setting is
             // left as it is.
-            if (key2.GetValue("LoadConIme").Equals(0))
+            if (consoleKey.GetValue("LoadConIme").Equals(0))
             {
-                key2.SetValue("LoadConIme", 1);
+                consoleKey.SetValue("LoadConIme", 1);
             }
-            key1.Close();
-            key2.Close();
+            userKey.Close();
+            consoleKey.Close();
         }
         #endregion
     }

@@ -105,7 +105,7 @@ namespace Ralleto
 			this.txtIP3.TabIndex = 3;
 			this.txtIP3.Text = "";
 			this.txtIP3.TextAlign = System.Windows.Forms.HorizontalAlignment.Center;
-			this.txtIP3.KeyDown += new System.Windows.Forms.KeyEventHandler(this.txtIP3_KeyDown);
+			this.txtIP3.KeyDown += new System.Windows.Forms.KeyEventHandler(this.txtIP_KeyDown);
 			this.txtIP3.TextChanged += new System.EventHandler(this.txtIP_TextChanged);
 			this.txtIP3.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.txt_KeyPress);
 			// 
@@ -120,7 +120,7 @@ namespace Ralleto
 			this.txtIP2.TabIndex = 2;
 			this.txtIP2.Text = "";
 			this.txtIP2.TextAlign = System.Windows.Forms.HorizontalAlignment.Center;
-			this.txtIP2.KeyDown += new System.Windows.Forms.KeyEventHandler(this.txtIP3_KeyDown);
+			this.txtIP2.KeyDown += new System.Windows.Forms.KeyEventHandler(this.txtIP_KeyDown);
 			this.txtIP2.TextChanged += new System.EventHandler(this.txtIP_TextChanged);
 			this.txtIP2.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.txt_KeyPress);
 			// 
@@ -145,7 +145,7 @@ namespace Ralleto
 			this.txtIP1.TabIndex = 1;
 			this.txtIP1.Text = "";
 			this.txtIP1.TextAlign = System.Windows.Forms.HorizontalAlignment.Center;
-			this.txtIP1.KeyDown += new System.Windows.Forms.KeyEventHandler(this.txtIP3_KeyDown);
+			this.txtIP1.KeyDown += new System.Windows.Forms.KeyEventHandler(this.txtIP_KeyDown);
 			this.txtIP1.TextChanged += new System.EventHandler(this.txtIP_TextChanged);
 			this.txtIP1.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.txt_KeyPress);
 			// 
@@ -160,7 +160,7 @@ namespace Ralleto
 			this.txtIP4.TabIndex = 4;
 			this.txtIP4.Text = "";
 			this.txtIP4.TextAlign = System.Windows.Forms.HorizontalAlignment.Center;
-			this.txtIP4.KeyDown += new System.Windows.Forms.KeyEventHandler(this.txtIP3_KeyDown);
+			this.txtIP4.KeyDown += new System.Windows.Forms.KeyEventHandler(this.txtIP_KeyDown);
 			this.txtIP4.TextChanged += new System.EventHandler(this.txtIP_TextChanged);
 			this.txtIP4.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.txt_KeyPress);
 			// 
@@ -239,7 +239,7 @@ namespace Ralleto
 			}
 		}
 
-		private void txtIP3_KeyDown(object sender, KeyEventArgs e)
+		private void txtIP_KeyDown(object sender, KeyEventArgs e)
 		{
 			TextBox tb = (TextBox)sender;
 			if (e.KeyCode == Keys.Decimal && tb.Name != "txtIP4" && tb.TextLength != 0)

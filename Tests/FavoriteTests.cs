@@ -46,7 +46,7 @@ namespace Tests
 
         T Part<T>(string name) where T : Control { return (T)ctrl.Controls.Find(name, true)[0]; }
         TextBox NameBox { get { return Part<TextBox>("tbxName"); } }
-        TextBox Address { get { return Part<TextBox>("tbxAdd"); } }
+        TextBox Address { get { return Part<TextBox>("tbxAddress"); } }
         TreeView Tree { get { return Part<TreeView>("tvFavo"); } }
         TreeNode Root { get { return Tree.Nodes[0]; } }
         void Click(string button) { Part<Button>(button).PerformClick(); }
