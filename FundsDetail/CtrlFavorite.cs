@@ -47,7 +47,7 @@ namespace FundsDetail
         Color treeViewItemBackColor = Color.White;
         #endregion
 
-#region 窗体代码 #region 控件"
+#region 窗体代码
 		public CtrlFavorite(bool isAdd)
 		{
             // The argument is ignored; this constructor always starts in add mode, which hides the
@@ -285,7 +285,7 @@ namespace FundsDetail
 			}			
 		}
 		#endregion
-		#region 保存按钮"
+		#region 保存按钮
 		private void btnSave_Click(object sender, System.EventArgs e)
 		{
             // A non-null Tag marks a link, whose URL is also updated; a folder keeps only its
@@ -304,7 +304,7 @@ namespace FundsDetail
             this.tbxName.TextChanged -= new System.EventHandler(this.tbxName_TextChanged);
         }
 		#endregion
-		#region TreeView选项"
+		#region TreeView选项
 		private void tvFavo_AfterSelect(object sender, System.Windows.Forms.TreeViewEventArgs e)
 		{
 			if(!isAdd)
@@ -349,7 +349,7 @@ namespace FundsDetail
 			}			
 		}
 		#endregion
-		#region 提交按钮"
+		#region 提交按钮
 		private void btnSubmit_Click(object sender, System.EventArgs e)
 		{
             this.tbxAddress.TextChanged -= new System.EventHandler(this.tbxName_TextChanged);
@@ -382,14 +382,14 @@ namespace FundsDetail
             this.tbxName.TextChanged += new System.EventHandler(this.tbxName_TextChanged);
         }
 		#endregion
-		#region 移除按钮"
+		#region 移除按钮
 		private void btnDlt_Click(object sender, System.EventArgs e)
 		{
 			tvFavo.SelectedNode.Remove();
 			isModify = true;
 		}
 		#endregion
-		#region 新建按钮"
+		#region 新建按钮
 		private void btnNewFolder_Click(object sender, System.EventArgs e)
 		{
 			NewFolder nf = new NewFolder();
@@ -403,7 +403,7 @@ namespace FundsDetail
 			}
 		}
 		#endregion
-		#region  关闭按钮"
+		#region 关闭按钮
         private Control GetTopControl(Control control)
         {
 
@@ -425,14 +425,14 @@ namespace FundsDetail
             ((Form)GetTopControl(this)).Close();
 		}
 		#endregion
-		#region tbxName文本改变"
+		#region tbxName文本改变
 		private void tbxName_TextChanged(object sender, System.EventArgs e)
 		{
 			btnSave.Enabled = true;
 			btnSubmit.Enabled = true;
 		}
 		#endregion
-		#region  拖放功能"
+		#region 拖放功能
 		private void tvFavo_ItemDrag(object sender, System.Windows.Forms.ItemDragEventArgs e)
 		{
 			if(!isAdd){
@@ -526,7 +526,7 @@ namespace FundsDetail
 			}
 		}
 		#endregion
-		#region 填充TreeView"
+		#region 填充TreeView
 		private void FillTreeNodes()
 		{
             if (cfg.ASite != null)
@@ -562,7 +562,7 @@ namespace FundsDetail
             }
 		}
 		#endregion
-		#region 保存更改"
+		#region 保存更改
 		private void SaveTreeViewData()
 		{
 			// ASite is a struct, so the array's elements already exist and can be assigned field
@@ -595,7 +595,7 @@ namespace FundsDetail
 		#endregion
     }
     
-    #region XML序列化类 #region 类
+    #region XML序列化类
     public class WebSite
     {
         private ASite[] aSite;
@@ -605,7 +605,7 @@ namespace FundsDetail
             set { aSite = value; }
         }
         public WebSite() { aSite = new ASite[0]; }
-        #region 存档读档"
+        #region 存档读档
         public void SaveXML(string xmlFilePath)
         {
             try
@@ -696,6 +696,6 @@ namespace FundsDetail
             set { isnotFolder = value; }
         }
     }
-        #endregion #endregion
+        #endregion
 	
 }
