@@ -3,7 +3,6 @@ using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
 using System.IO;
-using System.Security.AccessControl;
 using System.Xml.Serialization;
 using System.Collections.Generic;
 using Microsoft.Win32;
@@ -40,7 +39,6 @@ namespace FundsDetail
         private bool isAdd = false;
         private bool isModify = false;
         public bool IsModified { get { return isModify; } }
-        private void SignalModified() { isModify = true; }
 
         Label label2;
         TextBox tbxAddress;
@@ -314,7 +312,7 @@ namespace FundsDetail
                 // once the boxes hold the node's values.
                 tbxAddress.TextChanged -= new EventHandler(tbxName_TextChanged);
                 tbxName.TextChanged -= new EventHandler(tbxName_TextChanged);
-				if(tvFavo.SelectedNode==tvFavo.Nodes[0]){
+				if(tvFavo.SelectedNode==rootNode){
 					btnDlt.Enabled = false;
 					btnSave.Enabled = false;
                     tbxName.Text = "";
@@ -393,8 +391,7 @@ namespace FundsDetail
 		private void btnNewFolder_Click(object sender, System.EventArgs e)
 		{
 			NewFolder nf = new NewFolder();
-			DialogResult dr = nf.ShowDialog();
-			if(dr==DialogResult.OK)
+			if(nf.ShowDialog()==DialogResult.OK)
 			{
 				TreeNode newnode = new TreeNode(nf.FoldName,1,1);
 				newnode.Tag = null;
@@ -577,10 +574,7 @@ namespace FundsDetail
 					aSites[a].IsNonFolder = true;
 				}
 				else{
-					// Each folder's child array is sized from the first top-level node of the
-					// tree, the same node as rootNode, so its length matches the inner loop's
-					// bound.
-					ASite[] subSites = new ASite[tvFavo.Nodes[0].Nodes[a].Nodes.Count];
+					ASite[] subSites = new ASite[rootNode.Nodes[a].Nodes.Count];
 					for(int b=0;b<rootNode.Nodes[a].Nodes.Count;b++){
 						subSites[b].siteName = rootNode.Nodes[a].Nodes[b].Text;
 						subSites[b].siteURL = (string)rootNode.Nodes[a].Nodes[b].Tag;
