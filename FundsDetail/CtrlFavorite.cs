@@ -604,8 +604,8 @@ namespace FundsDetail
         {
             try
             {
-                // The console IME registry value is set to 0 while the serializer runs and set
-                // back to 1 in finally, even if the write fails.
+                // The console IME registry value, when 1 or missing, is set to 0 while the
+                // serializer runs and set back to 1 in finally, even if the write fails.
                 StopConIme();
                 XmlSerializer serializer = new XmlSerializer(typeof(WebSite));
                 TextWriter output = new StreamWriter(xmlFilePath);
@@ -624,9 +624,8 @@ namespace FundsDetail
             {
                 StopConIme();
                 XmlSerializer serializer = new XmlSerializer(typeof(WebSite));
-                FileStream input = new FileStream(xmlFilePath, FileMode.Open);
-                webSite = (WebSite)serializer.Deserialize(input);
-                input.Close();
+                using (FileStream input = new FileStream(xmlFilePath, FileMode.Open))
+                    webSite = (WebSite)serializer.Deserialize(input);
             }
             finally
             {
@@ -634,6 +633,8 @@ namespace FundsDetail
             }
             return webSite;
         }
+        // Set when StopConIme writes 0, so that StartConIme puts back only what it changed.
+        private static bool conImeStopped;
         private static void StopConIme()
         {
             RegistryKey userKey = Registry.CurrentUser;
@@ -644,11 +645,13 @@ namespace FundsDetail
                 if (consoleKey.GetValue("LoadConIme").Equals(1))
                 {
                     consoleKey.SetValue("LoadConIme", 0);
+                    conImeStopped = true;
                 }
             }
             catch
             {
                 consoleKey.SetValue("LoadConIme", 0);
+                conImeStopped = true;
             }
             userKey.Close();
             consoleKey.Close();
@@ -657,12 +660,13 @@ namespace FundsDetail
         {
             RegistryKey userKey = Registry.CurrentUser;
             RegistryKey consoleKey = userKey.OpenSubKey("Console", true);
-            // The value is raised back to 1 only when it reads exactly 0, so any other setting is
-            // left as it is.
-            if (consoleKey.GetValue("LoadConIme").Equals(0))
+            // The value is raised back to 1 only when StopConIme lowered it and it still reads 0, so
+            // any other setting is left as it is.
+            if (conImeStopped && consoleKey.GetValue("LoadConIme").Equals(0))
             {
                 consoleKey.SetValue("LoadConIme", 1);
             }
+            conImeStopped = false;
             userKey.Close();
             consoleKey.Close();
         }
